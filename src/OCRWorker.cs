@@ -29,7 +29,8 @@ using System.IO;
                 // initialize OcrEngine.
                 var engine = OcrEngine.TryCreateFromUserProfileLanguages();
                 // TryCreateFromUserProfileLanguages returns null when no profile language is
-                // supported for recognition, so engine must be non-null here.
+                // supported for recognition.
+                if (engine == null) throw new InvalidOperationException("No OCR language available");
                 var ret = await MyWaitUtil<OcrResult>.GetResultWithWaiting(engine.RecognizeAsync(bitmap));
                 return ret;
             }
@@ -62,15 +63,14 @@ using System.IO;
             public async static Task<T> GetResultWithWaiting(Windows.Foundation.IAsyncOperation<T> task)
             {
                 // Polls the status every millisecond instead of awaiting the operation directly.
-                // Completed leaves the loop; Error or Canceled return default(T), so reference
-                // results come back null.
+                // Completed, Error or Canceled leave the loop; GetResults then throws the error.
                 while (task.Status != Windows.Foundation.AsyncStatus.Completed)
                 {
                     if (task.Status == Windows.Foundation.AsyncStatus.Error ||
                         task.Status == Windows.Foundation.AsyncStatus.Canceled)
                     {
                         Console.WriteLine("Error or Canceled");
-                        return default(T);
+                        break;
                     }
                     await Task.Delay(1);
                 }

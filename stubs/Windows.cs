@@ -1,5 +1,5 @@
 // Stands in for the Windows Runtime members that OCRWorker calls, which exist only on Windows.
-// Each operation runs on the thread pool; recognition is handed to the tesseract program.
+// Each operation runs on the thread pool; tesseract does the recognition.
 using System;
 using System.Diagnostics;
 using System.IO;
