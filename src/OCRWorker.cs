@@ -31,8 +31,7 @@ using System.IO;
                 // TryCreateFromUserProfileLanguages returns null when no profile language is
                 // supported for recognition.
                 if (engine == null) throw new InvalidOperationException("No OCR language available");
-                var ret = await MyWaitUtil<OcrResult>.GetResultWithWaiting(engine.RecognizeAsync(bitmap));
-                return ret;
+                return await MyWaitUtil<OcrResult>.GetResultWithWaiting(engine.RecognizeAsync(bitmap));
             }
 
             private async static Task<string> LoadImageAndOcr(string path)
