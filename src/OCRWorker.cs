@@ -36,7 +36,7 @@ using System.IO;
 
             private async static Task<string> LoadImageAndOcr(string path)
             {
-                SoftwareBitmap s;
+                SoftwareBitmap bitmap;
                 var file = await MyWaitUtil<StorageFile>.GetResultWithWaiting(StorageFile.GetFileFromPathAsync(Path.GetFullPath(path)));
                 using (IRandomAccessStream stream = await MyWaitUtil<IRandomAccessStream>.GetResultWithWaiting(file.OpenAsync(FileAccessMode.Read)))
                 {
@@ -44,10 +44,10 @@ using System.IO;
                     var decoder = await MyWaitUtil<BitmapDecoder>.GetResultWithWaiting(BitmapDecoder.CreateAsync(stream));
                     // The bitmap is decoded while the stream is still open; decoding after
                     // disposal would fail.
-                    s = await MyWaitUtil<SoftwareBitmap>.GetResultWithWaiting(decoder.GetSoftwareBitmapAsync());
+                    bitmap = await MyWaitUtil<SoftwareBitmap>.GetResultWithWaiting(decoder.GetSoftwareBitmapAsync());
                 }
                 // OCR
-                var result = await detect(s);
+                var result = await detect(bitmap);
                 return result.Text;
             }
 
